@@ -1,0 +1,4 @@
+public class Player
+{
+    public const string pvpStamp = "pvp";
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// The PvP scene's manager.
+public class PvPSManager : MonoBehaviour
+{
+}
