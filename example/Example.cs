@@ -31,7 +31,7 @@ public class Example
                     break;
                 case "td":
                     PPlayer.resources[ResourceType.RatingTD] = int.Parse(a[1]);
-                    job = DataTransfer.SaveRating(int.Parse(a[1]));
+                    job = DataTransfer.SaveRating(PPlayer.resources[ResourceType.RatingTD]);
                     break;
                 case "self":
                     job = DataTransfer.GetSelfInfo();
