@@ -93,7 +93,7 @@ public class DataTransfer
         form.AddField(ARG_MD5, Md5Sum(md5));
         form.AddBinaryData(ARG_PROFILE, Convert.FromBase64String(profile));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
         
         yield return www;
                 
@@ -123,7 +123,7 @@ public class DataTransfer
         }
         form.AddField(ARG_MD5, Md5Sum(md5));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
 
         yield return www;
 
@@ -176,7 +176,7 @@ public class DataTransfer
         }
         form.AddField(ARG_MD5, Md5Sum(md5));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
 
         yield return www;
 
@@ -232,7 +232,7 @@ public class DataTransfer
             }
             form.AddField(ARG_MD5, Md5Sum(md5));
 
-            WWW www = new WWW(SERVER_URL, form);
+            using WWW www = new WWW(SERVER_URL, form);
 
             yield return www;
 
@@ -300,7 +300,7 @@ public class DataTransfer
         }
         form.AddField(ARG_MD5, Md5Sum(md5));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
 
         yield return www;
 
@@ -346,7 +346,7 @@ public class DataTransfer
         }
         form.AddField(ARG_MD5, Md5Sum(md5));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
 
         yield return www;
 
@@ -380,7 +380,7 @@ public class DataTransfer
         }
         form.AddField(ARG_MD5, Md5Sum(md5));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
 
         yield return www;
 
@@ -421,7 +421,7 @@ public class DataTransfer
         }
         form.AddField(ARG_MD5, Md5Sum(md5));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
 
         yield return www;
 
@@ -449,7 +449,7 @@ public class DataTransfer
         }
         form.AddField(ARG_MD5, Md5Sum(md5));
 
-        WWW www = new WWW(SERVER_URL, form);
+        using WWW www = new WWW(SERVER_URL, form);
 
         yield return www;
 

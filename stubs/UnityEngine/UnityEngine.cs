@@ -1,5 +1,6 @@
 // A plain stand-in for the Unity engine, which can't be had here: only the members that the game's
-// scripts call. WWW posts its form over HTTP at once, so that "yield return www" finds it done.
+// scripts call. WWW posts its form over HTTP at once, so that "yield return www" finds it done; disposing it
+// releases the response.
 using System;
 using System.Net.Http;
 using System.Text;
@@ -25,8 +26,10 @@ namespace UnityEngine
         }
     }
 
-    public class WWW
+    public class WWW : IDisposable
     {
+        private HttpResponseMessage response;
+
         public string error { get; private set; }
         public string text { get; private set; }
         public byte[] bytes { get; private set; }
@@ -37,7 +40,7 @@ namespace UnityEngine
             {
                 try
                 {
-                    HttpResponseMessage response = client.PostAsync(url, form.content).GetAwaiter().GetResult();
+                    response = client.PostAsync(url, form.content).GetAwaiter().GetResult();
                     bytes = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
                     text = Encoding.UTF8.GetString(bytes);
                     if(!response.IsSuccessStatusCode)
@@ -49,6 +52,11 @@ namespace UnityEngine
                     error = e.Message;
                 }
             }
+        }
+
+        public void Dispose()
+        {
+            response?.Dispose();
         }
     }
 
