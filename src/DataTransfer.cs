@@ -212,11 +212,11 @@ public class DataTransfer
         Debug.Log("Getting enemy with elo " + rating + " to slot " + slot);
         OnReceiveEnemy = func;
 
-        bool flag = true;
-        bool flag2 = true;
-        while(flag)
+        bool reroll = true;
+        bool mayReroll = true;
+        while(reroll)
         {
-            flag = false;
+            reroll = false;
             WWWForm form = new WWWForm();
 
             Dictionary<string, string> param = new Dictionary<string, string>();
@@ -245,17 +245,17 @@ public class DataTransfer
 
                 PvpInfo info = PvpInfo.parse(www.text);
 
-                var f = !string.IsNullOrEmpty(info.udid);
+                var isNewEnemy = !string.IsNullOrEmpty(info.udid);
 
                 for(int i = 0; i < PPlayer.pvpEnemies.Length; i++)
                 {
                     if(PPlayer.pvpEnemies[i] != null && PPlayer.pvpEnemies[i].udid == info.udid)
                     {
-                        f = false;
+                        isNewEnemy = false;
                     }
                 }
 
-                if(f)
+                if(isNewEnemy)
                 {
                     if(OnReceiveEnemy != null)
                     {
@@ -263,10 +263,10 @@ public class DataTransfer
                     }
                 } else
                 {
-                    if(flag2)
+                    if(mayReroll)
                     {
-                        flag = true;
-                        flag2 = false;
+                        reroll = true;
+                        mayReroll = false;
                         Debug.Log("Got the same enemy. Rerolling.");
                     } else
                     {
