@@ -142,9 +142,9 @@ public class DataTransfer
             }
             if(Static.instance.sManager is PvPSManager)
             {
-                SceneParam param1 = new SceneParam();
-                param1.sceneName = "NewCity";
-                Static.instance.LoadScene(param1);
+                SceneParam sceneParam = new SceneParam();
+                sceneParam.sceneName = "NewCity";
+                Static.instance.LoadScene(sceneParam);
                 TextGUI.instance.ShowMessage("gui_message_servererror", TextGUI.Colors.Red, null);
             }
         } else
